@@ -140,7 +140,8 @@ namespace treeGridview
 
 					int intID = (int)dt_Levels.Rows[intCounter].ItemArray[0];
 					strChildQuery = (dt_Levels.Rows[intCounter].ItemArray[12] + "").Trim();
-					if (strChildQuery == "") strChildQuery = fetchFields(intID, PrevRow, HeadRow) + dt_Levels.Rows[intCounter].ItemArray[13] + strCondition + ( strSortSet.Trim()=="" ? "" : " ORDER BY " + strSortSet);
+					string strFields = fetchFields(intID, PrevRow, HeadRow);
+					if (strChildQuery == "") strChildQuery = strFields + dt_Levels.Rows[intCounter].ItemArray[13] + strCondition + ( strSortSet.Trim()=="" ? "" : " ORDER BY " + strSortSet);
 					blnShow = false;
 					if ((dt_Levels.Rows[intCounter].ItemArray[24] + "") != "") blnShow = (bool)dt_Levels.Rows[intCounter].ItemArray[24];
 					GridView GV1 = createGridView(strChildQuery, intID);
@@ -476,7 +477,8 @@ namespace treeGridview
 
 					int intParentID = int.Parse(ParentGV.ID.Replace("gv_Items_", ""));
 					e.Row.Attributes.Add("id", "treeGV_" + intParentID.ToString() + "_" + intRowIndex.ToString());
-					bool blnResult = fetchLevels(intParentID, e.Row.Cells[0], ParentGV.Rows[intRowIndex - 1], ParentGV.HeaderRow);
+					GridViewRow PrevRow = (GridViewRow)e.Row.Parent.Controls[e.Row.Parent.Controls.IndexOf(e.Row) - 1];
+					bool blnResult = fetchLevels(intParentID, e.Row.Cells[0], PrevRow, ParentGV.HeaderRow);
 					if (!blnResult)
 					{
 						e.Row.Visible = false;
@@ -491,7 +493,7 @@ namespace treeGridview
 						IMG1.ImageAlign = ImageAlign.Middle;
 						IMG1.CssClass = "expand";
 						IMG1.Attributes.Add("onclick", "click_expand(this, 'treeGV_" + intParentID.ToString() + "_" + intRowIndex.ToString() + "', '" + strServerPath + "');");
-						ParentGV.Rows[intRowIndex - 1].Cells[0].Controls.Add(IMG1);
+						PrevRow.Cells[0].Controls.Add(IMG1);
 					}
 				}
 			}
