@@ -100,15 +100,17 @@ class SqlServerStub
 
 	static void writeMessage(Stream objStream, byte[] bytData)
 	{
+		int intOffset = 0;
 		int intPacket = 1;
-		for (int intOffset = 0; intOffset < bytData.Length || intOffset == 0; intOffset += 4088, intPacket++)
+		do
 		{
 			int intLength = Math.Min(4088, bytData.Length - intOffset);
-			bool blnLast = intOffset + intLength >= bytData.Length;
-			objStream.Write(new byte[] { 0x04, (byte)(blnLast ? 1 : 0), (byte)((intLength + 8) >> 8), (byte)(intLength + 8), 0, 0, (byte)intPacket, 0 }, 0, 8);
+			bool blnLast = intOffset + intLength == bytData.Length;
+			objStream.Write(new byte[] { 0x04, (byte)(blnLast ? 1 : 0), (byte)((intLength + 8) >> 8), (byte)(intLength + 8), 0, 0, (byte)intPacket++, 0 }, 0, 8);
 			objStream.Write(bytData, intOffset, intLength);
-			if (blnLast) break;
+			intOffset += intLength;
 		}
+		while (intOffset < bytData.Length);
 	}
 
 	// Options VERSION, ENCRYPTION (2: not supported), INSTOPT, MARS (off): token, big-endian offset and length; then their data
@@ -206,7 +208,8 @@ class SqlServerStub
 			w.Write(bytTypes[intCol]);
 			if (bytTypes[intCol] == 0xE7) w.Write(new byte[] { 0x40, 0x1F, 0x09, 0x04, 0xD0, 0x00, 0x34 });
 			else w.Write((byte)(bytTypes[intCol] == 0x68 ? 1 : strTypes[intCol] == "bigint" ? 8 : bytTypes[intCol] == 0x6D ? 8 : 4));
-			w.Write(bVarchar(dr.GetName(intCol)));
+			string strName = dr.GetName(intCol);
+			w.Write(bVarchar(strName.Substring(0, Math.Min(strName.Length, 128))));
 		}
 		foreach (object[] values in rows)
 		{
