@@ -63,8 +63,13 @@ class SqlServerStub
 					BinaryWriter w = new BinaryWriter(objResponse);
 					if (bytType == 0x12) writePrelogin(w);
 					if (bytType == 0x10) writeLogin(w);
-					if (bytType == 0x01) runBatch(w, objConn, Encoding.Unicode.GetString(bytMessage, BitConverter.ToInt32(bytMessage, 0), bytMessage.Length - BitConverter.ToInt32(bytMessage, 0)));
-					if (bytType == 0x0E) runTransaction(w, objConn, BitConverter.ToUInt16(bytMessage, BitConverter.ToInt32(bytMessage, 0)));
+					if (bytType == 0x01 || bytType == 0x0E)
+					{
+						// both start with ALL_HEADERS, whose first 4 bytes give its length
+						int intHeaders = BitConverter.ToInt32(bytMessage, 0);
+						if (bytType == 0x01) runBatch(w, objConn, Encoding.Unicode.GetString(bytMessage, intHeaders, bytMessage.Length - intHeaders));
+						else runTransaction(w, objConn, BitConverter.ToUInt16(bytMessage, intHeaders));
+					}
 					writeMessage(objStream, objResponse.ToArray());
 				}
 			}

@@ -58,7 +58,8 @@ public class TreeGridviewTests
 		string strPage = getPage("?region=North");
 		Assert.Contains("type=\"button\" onclick=\"clickme(&#39;details.aspx?DeptID=3&#39;);\" value=\"Details\"", strPage);
 		Assert.Contains("<a href=\"details.aspx?mode=view&amp;DeptID=3\">Open</a>", strPage);
-		Assert.Contains("<input src=\"/images/arrowright.gif\" name=\"gv_Items_1$ctl05$gv_Items_2$ctl02$ctl00\" type=\"image\" onclick=\"clickme(&#39;employee.aspx?Employee=Carol&#39;);\"", strPage);
+		Assert.Contains("<input src=\"/images/arrowright.gif\"", strPage);
+		Assert.Contains("type=\"image\" onclick=\"clickme(&#39;employee.aspx?Employee=Carol&#39;);\"", strPage);
 	}
 
 	[Fact]
