@@ -5,6 +5,8 @@ using Xunit;
 // Reads the example page that example/start serves through nginx and mono-fastcgi-server4
 public class TreeGridviewTests
 {
+	static string strNorthPage = getPage("?region=North");
+
 	static string getPage(string strQuery)
 	{
 		WebClient objClient = new WebClient();
@@ -21,52 +23,47 @@ public class TreeGridviewTests
 	[Fact]
 	public void top_levels_render_with_header_aliases_and_the_request_condition()
 	{
-		string strPage = getPage("?region=North");
-		Assert.Contains("<span>Departments</span>", strPage);
-		Assert.Contains(">Department</th>", strPage);
-		Assert.Contains(">Sales</td>", strPage);
-		Assert.Contains(">North</td>", strPage);
-		Assert.DoesNotContain("Support", strPage);
+		Assert.Contains("<span>Departments</span>", strNorthPage);
+		Assert.Contains(">Department</th>", strNorthPage);
+		Assert.Contains(">Sales</td>", strNorthPage);
+		Assert.Contains(">North</td>", strNorthPage);
+		Assert.DoesNotContain("Support", strNorthPage);
 	}
 
 	[Fact]
 	public void child_levels_render_under_their_parent_rows()
 	{
-		string strPage = getPage("?region=North");
-		assertOrder(strPage, ">Archive<", ">Research<", "<tr id=\"treeGV_1_3\">", ">Carol<", ">Sales<", "<tr id=\"treeGV_1_5\">", ">Bob<", ">Ann<");
-		Assert.Contains("<img class=\"expand\" onclick=\"click_expand(this, &#39;treeGV_1_3&#39;, &#39;/&#39;);\" src=\"/images/minusEx.gif\"", strPage);
-		Assert.DoesNotContain("treeGV_1_1", strPage);
-		Assert.DoesNotContain(">Dan<", strPage);
+		assertOrder(strNorthPage, ">Archive<", ">Research<", "<tr id=\"treeGV_1_3\">", ">Carol<", ">Sales<", "<tr id=\"treeGV_1_5\">", ">Bob<", ">Ann<");
+		Assert.Contains("<img class=\"expand\" onclick=\"click_expand(this, &#39;treeGV_1_3&#39;, &#39;/&#39;);\" src=\"/images/minusEx.gif\"", strNorthPage);
+		Assert.DoesNotContain("treeGV_1_1", strNorthPage);
+		Assert.DoesNotContain(">Dan<", strNorthPage);
 	}
 
 	[Fact]
 	public void columns_and_levels_take_their_presentation()
 	{
-		string strPage = getPage("?region=North");
-		Assert.Contains("<td align=\"Right\" style=\"white-space:nowrap;display: none; width: 40px; \">3</td>", strPage);
-		Assert.Contains("<td align=\"Center\" style=\"white-space:nowrap;width: 10em; \">Aomori</td>", strPage);
-		Assert.Contains("<table class=\"grid\" cellspacing=\"0\" cellpadding=\"0\" rules=\"all\" border=\"1\" id=\"gv_Items_1\" style=\"background-color:White;color:Navy;font-size:9pt;", strPage);
-		Assert.Contains("<tr class=\"gridHead\" style=\"background-color:SteelBlue;color:White;\">", strPage);
-		Assert.Contains("<td class=\"caption\" style=\"background-color:Beige;color:DarkRed;font-size:12pt;\"><span>Departments</span>", strPage);
-		Assert.Contains("<a href = 'javascript: showTreeDetails(\"0_3\", \"/\");'><img id=\"IMAGE0_3\" src=\"/images/arrowright.gif\"", strPage);
-		Assert.Contains("<tr id=\"BASE_TABLE0_3\" style=\"display: none\">", strPage);
+		Assert.Contains("<td align=\"Right\" style=\"white-space:nowrap;display: none; width: 40px; \">3</td>", strNorthPage);
+		Assert.Contains("<td align=\"Center\" style=\"white-space:nowrap;width: 10em; \">Aomori</td>", strNorthPage);
+		Assert.Contains("<table class=\"grid\" cellspacing=\"0\" cellpadding=\"0\" rules=\"all\" border=\"1\" id=\"gv_Items_1\" style=\"background-color:White;color:Navy;font-size:9pt;", strNorthPage);
+		Assert.Contains("<tr class=\"gridHead\" style=\"background-color:SteelBlue;color:White;\">", strNorthPage);
+		Assert.Contains("<td class=\"caption\" style=\"background-color:Beige;color:DarkRed;font-size:12pt;\"><span>Departments</span>", strNorthPage);
+		Assert.Contains("<a href = 'javascript: showTreeDetails(\"0_3\", \"/\");'><img id=\"IMAGE0_3\" src=\"/images/arrowright.gif\"", strNorthPage);
+		Assert.Contains("<tr id=\"BASE_TABLE0_3\" style=\"display: none\">", strNorthPage);
 	}
 
 	[Fact]
 	public void action_columns_open_their_url_with_the_parameters()
 	{
-		string strPage = getPage("?region=North");
-		Assert.Contains("type=\"button\" onclick=\"clickme(&#39;details.aspx?DeptID=3&#39;);\" value=\"Details\"", strPage);
-		Assert.Contains("<a href=\"details.aspx?mode=view&amp;DeptID=3\">Open</a>", strPage);
-		Assert.Contains("<input src=\"/images/arrowright.gif\"", strPage);
-		Assert.Contains("type=\"image\" onclick=\"clickme(&#39;employee.aspx?Employee=Carol&#39;);\"", strPage);
+		Assert.Contains("type=\"button\" onclick=\"clickme(&#39;details.aspx?DeptID=3&#39;);\" value=\"Details\"", strNorthPage);
+		Assert.Contains("<a href=\"details.aspx?mode=view&amp;DeptID=3\">Open</a>", strNorthPage);
+		Assert.Contains("<input src=\"/images/arrowright.gif\"", strNorthPage);
+		Assert.Contains("type=\"image\" onclick=\"clickme(&#39;employee.aspx?Employee=Carol&#39;);\"", strNorthPage);
 	}
 
 	[Fact]
 	public void a_level_with_its_own_query_takes_its_own_fields()
 	{
-		string strPage = getPage("?region=North");
-		assertOrder(strPage, "id=\"gv_Items_3\"", "<td align=\"Left\" style=\"white-space:nowrap;width: 120px; \">Branch</td>", ">Head office<");
+		assertOrder(strNorthPage, "id=\"gv_Items_3\"", "<td align=\"Left\" style=\"white-space:nowrap;width: 120px; \">Branch</td>", ">Head office<");
 	}
 
 	[Fact]
