@@ -141,12 +141,18 @@ public class SQL_Access
 		int iRetInt = 0;
 		SqlCommand SQLCmd = new SqlCommand(Query, SQLCon, SQLTran);
 		SqlDataReader SQLDR = SQLCmd.ExecuteReader();
-		if (SQLDR.HasRows)
+		try
 		{
-			SQLDR.Read();
-			iRetInt = (int)SQLDR.GetValue(0);
+			if (SQLDR.HasRows)
+			{
+				SQLDR.Read();
+				iRetInt = (int)SQLDR.GetValue(0);
+			}
 		}
-		if (!SQLDR.IsClosed) SQLDR.Close();
+		finally
+		{
+			if (!SQLDR.IsClosed) SQLDR.Close();
+		}
 		return iRetInt;
 	}
 

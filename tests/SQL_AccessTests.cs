@@ -31,10 +31,10 @@ public class SQL_AccessTests
 		using (SqlConnection SQLCon = SQLAccess.getConnection())
 		{
 			DataTable dt = SQLAccess.getDatatable("SELECT ID, caption, show_expanded FROM tree_levels WHERE grp_ID = 1 ORDER BY ID", SQLCon);
-			Assert.Equal(3, dt.Rows.Count);
+			Assert.Equal(4, dt.Rows.Count);
 			Assert.Equal(new object[] { 1, "Departments", true }, dt.Rows[0].ItemArray);
 			DataTable dtAlt = SQLAccess.getDatatable_Alt("SELECT ID, caption FROM tree_levels WHERE grp_ID = 1 ORDER BY ID", SQLCon);
-			Assert.Equal(6, dtAlt.Rows.Count);
+			Assert.Equal(8, dtAlt.Rows.Count);
 			Assert.Equal("Employees", dtAlt.Rows[2]["caption"]);
 			Assert.True(dtAlt.Rows[1].IsNull("ID") && dtAlt.Rows[5].IsNull("ID"));
 			Assert.Equal(0, SQLAccess.getDatatable("SELECT ID FROM no_such_table", SQLCon).Rows.Count);
@@ -74,6 +74,6 @@ public class SQL_AccessTests
 	public void getExistance_tells_whether_the_query_has_rows()
 	{
 		Assert.True(SQLAccess.getExistance("SELECT ID FROM tree_levels WHERE parent_ID = 1"));
-		Assert.False(SQLAccess.getExistance("SELECT ID FROM tree_levels WHERE parent_ID = 2"));
+		Assert.False(SQLAccess.getExistance("SELECT ID FROM tree_levels WHERE parent_ID = 4"));
 	}
 }

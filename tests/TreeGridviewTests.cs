@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Reads the example page that example/start serves through nginx and mono-fastcgi-server4
@@ -33,10 +36,12 @@ public class TreeGridviewTests
 	[Fact]
 	public void child_levels_render_under_their_parent_rows()
 	{
-		assertOrder(strNorthPage, ">Archive<", ">Research<", "<tr id=\"treeGV_1_3\">", ">Carol<", ">Sales<", "<tr id=\"treeGV_1_5\">", ">Bob<", ">Ann<");
-		Assert.Contains("<img class=\"expand\" onclick=\"click_expand(this, &#39;treeGV_1_3&#39;, &#39;/&#39;);\" src=\"/images/minusEx.gif\"", strNorthPage);
-		Assert.DoesNotContain("treeGV_1_1", strNorthPage);
+		assertOrder(strNorthPage, ">Archive<", ">Research<", "<tr id=\"treeGV_1_3_1\">", ">Carol<", ">Statistics<", ">Sales<", "<tr id=\"treeGV_1_5_4\">", ">Bob<", ">Forecasting<", ">Ann O&#39;Neil<", ">Negotiation<");
+		Assert.Contains("<img class=\"expand\" onclick=\"click_expand(this, &#39;treeGV_1_3_1&#39;, &#39;/&#39;);\" src=\"/images/minusEx.gif\"", strNorthPage);
+		Assert.DoesNotContain("treeGV_1_1_", strNorthPage);
 		Assert.DoesNotContain(">Dan<", strNorthPage);
+		string[] strIDs = Regex.Matches(strNorthPage, "id=\"(IMAGE|BASE_TABLE|treeGV_)[^\"]*\"").Cast<Match>().Select(objMatch => objMatch.Value).ToArray();
+		Assert.Equal(strIDs.Length, strIDs.Distinct().Count());
 	}
 
 	[Fact]
@@ -72,5 +77,13 @@ public class TreeGridviewTests
 		string strPage = getPage("");
 		Assert.DoesNotContain(">Sales<", strPage);
 		Assert.Contains(">Head office<", strPage);
+	}
+
+	[Fact]
+	public void a_malformed_connection_string_throws_nothing()
+	{
+		treeGridview.treeGridview objTree = new treeGridview.treeGridview();
+		objTree.connectionString = "Data Source";
+		Assert.Null(Record.Exception(() => typeof(treeGridview.treeGridview).GetMethod("setTreeData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(objTree, null)));
 	}
 }

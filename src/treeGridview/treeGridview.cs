@@ -41,10 +41,12 @@ namespace treeGridview
 		string strSortSet = "";
 		string strProperties = "";
 		string strAddressProperties = "";
-		SqlConnection SQLCon;
+		SqlConnection SQLCon = new SqlConnection();
 		SQL_Access SQLAccess;
 		string strCondition = "";
 		bool blnShow = false;
+		int intTableCount = 0;
+		int intChildRowCount = 0;
 
 		protected override void OnInit(EventArgs e)
 		{
@@ -133,6 +135,7 @@ namespace treeGridview
             if (dt_Levels.Rows.Count > 0)
 			{
 				Table T1 = createTable(dt_Levels.Rows.Count*2);
+				int intTable = intTableCount++;
 				int intMaxRowCount = 0;
 				int intRow = 1;
 				for (int intCounter = 0; intCounter < dt_Levels.Rows.Count; intCounter++)
@@ -176,23 +179,23 @@ namespace treeGridview
 						if (blnExpand)
 						{
 							Literal LH1 = new Literal();
-							LH1.Text = "<a href = 'javascript: showTreeDetails(\"" + intParent.ToString() + "_" + intRow.ToString() + "\", \"" + strServerPath + "\");'>";
+							LH1.Text = "<a href = 'javascript: showTreeDetails(\"" + intTable.ToString() + "_" + intRow.ToString() + "\", \"" + strServerPath + "\");'>";
 							T1.Rows[intRow - 1].Cells[0].Controls.Add(LH1);
 
 							Image IMG1 = new Image();
 							IMG1.ImageUrl = strServerPath + "images/arrowright.gif";
 							IMG1.ImageAlign = ImageAlign.Middle;
-							IMG1.Attributes.Add("id", "IMAGE" + intParent.ToString() + "_" + intRow.ToString());
+							IMG1.Attributes.Add("id", "IMAGE" + intTable.ToString() + "_" + intRow.ToString());
 							T1.Rows[intRow - 1].Cells[0].Controls.Add(IMG1);
 							T1.Rows[intRow].Attributes.Add("style", "display: none");
-							T1.Rows[intRow].Attributes.Add("id", "BASE_TABLE" + intParent.ToString() + "_" + intRow.ToString());
+							T1.Rows[intRow].Attributes.Add("id", "BASE_TABLE" + intTable.ToString() + "_" + intRow.ToString());
 						}
 						Label LG1 = new Label();
 						LG1.Text = dt_Levels.Rows[intCounter].ItemArray[3] + "";
 						T1.Rows[intRow - 1].Cells[0].Controls.Add(LG1);
 						Literal LH2 = new Literal();
 						LH2.Text = "</a>";
-						T1.Rows[intRow - 1].Cells[0].Controls.Add(LH2);
+						if (blnExpand) T1.Rows[intRow - 1].Cells[0].Controls.Add(LH2);
 
 						string intCCssClass = (dt_Levels.Rows[intCounter].ItemArray[17] + "").Trim();
 						string intCFcolor = (dt_Levels.Rows[intCounter].ItemArray[18] + "").Trim();
@@ -288,7 +291,7 @@ namespace treeGridview
 						if (strAndCondition != "")
 						{
 							intBelongCol = getConditionIDX(strAndCondition, PrevRow, HeadRow);
-							if (intBelongCol > 0) strAndCondition = PrevRow.Cells[intBelongCol].Text.Trim();
+							if (intBelongCol > 0) strAndCondition = HttpUtility.HtmlDecode(PrevRow.Cells[intBelongCol].Text.Trim());
 							else strAndCondition = "";
 						}
 						strAndConditionField = strAndCondition;
@@ -325,8 +328,8 @@ namespace treeGridview
 					intImgBtn++;
 				}
 			}
-			for (int intCounter = 0; intCounter < hashSortSQL.Keys.Count; intCounter++)
-				if (hashSortSQL.ContainsKey(intCounter + 1)) strSortSet += (intCounter == 0 ? "" : ", ") + hashSortSQL[intCounter + 1];
+			foreach (int intOrd in hashSortSQL.Keys.Cast<int>().OrderBy(intKey => intKey))
+				strSortSet += (strSortSet == "" ? "" : ", ") + hashSortSQL[intOrd];
 
 			strProperties = strVisibility + "-" + strWidth + "-" + strAlign;
 			strAddressProperties = strPopupItems + "║" + strParamItems;
@@ -476,7 +479,7 @@ namespace treeGridview
 					}
 
 					int intParentID = int.Parse(ParentGV.ID.Replace("gv_Items_", ""));
-					e.Row.Attributes.Add("id", "treeGV_" + intParentID.ToString() + "_" + intRowIndex.ToString());
+					e.Row.Attributes.Add("id", "treeGV_" + intParentID.ToString() + "_" + intRowIndex.ToString() + "_" + (intChildRowCount++).ToString());
 					GridViewRow PrevRow = (GridViewRow)e.Row.Parent.Controls[e.Row.Parent.Controls.IndexOf(e.Row) - 1];
 					bool blnResult = fetchLevels(intParentID, e.Row.Cells[0], PrevRow, ParentGV.HeaderRow);
 					if (!blnResult)
@@ -492,7 +495,7 @@ namespace treeGridview
 						IMG1.ImageUrl = strServerPath + "images/" + plusOrMinus + "Ex.gif";
 						IMG1.ImageAlign = ImageAlign.Middle;
 						IMG1.CssClass = "expand";
-						IMG1.Attributes.Add("onclick", "click_expand(this, 'treeGV_" + intParentID.ToString() + "_" + intRowIndex.ToString() + "', '" + strServerPath + "');");
+						IMG1.Attributes.Add("onclick", "click_expand(this, '" + e.Row.Attributes["id"] + "', '" + strServerPath + "');");
 						PrevRow.Cells[0].Controls.Add(IMG1);
 					}
 				}
