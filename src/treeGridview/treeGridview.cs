@@ -148,26 +148,26 @@ namespace treeGridview
 					blnShow = false;
 					if ((dt_Levels.Rows[intCounter].ItemArray[24] + "") != "") blnShow = (bool)dt_Levels.Rows[intCounter].ItemArray[24];
 					GridView GV1 = createGridView(strChildQuery, intID);
-					string intGVWCssClass = (dt_Levels.Rows[intCounter].ItemArray[15] + "").Trim();
-					string intGVHCssClass = (dt_Levels.Rows[intCounter].ItemArray[16] + "").Trim();
+					string strGVWCssClass = (dt_Levels.Rows[intCounter].ItemArray[15] + "").Trim();
+					string strGVHCssClass = (dt_Levels.Rows[intCounter].ItemArray[16] + "").Trim();
 
-					string intGVWFcolor = (dt_Levels.Rows[intCounter].ItemArray[7] + "").Trim();
-					string intGVWBcolor = (dt_Levels.Rows[intCounter].ItemArray[8] + "").Trim();
-					string intGVHFcolor = (dt_Levels.Rows[intCounter].ItemArray[9] + "").Trim();
-					string intGVHBcolor = (dt_Levels.Rows[intCounter].ItemArray[10] + "").Trim();
-					if (intGVWCssClass != "") GV1.CssClass = intGVWCssClass;
-					if (intGVHCssClass != "" && GV1.HeaderRow != null) GV1.HeaderRow.CssClass = intGVHCssClass;
+					string strGVWFcolor = (dt_Levels.Rows[intCounter].ItemArray[7] + "").Trim();
+					string strGVWBcolor = (dt_Levels.Rows[intCounter].ItemArray[8] + "").Trim();
+					string strGVHFcolor = (dt_Levels.Rows[intCounter].ItemArray[9] + "").Trim();
+					string strGVHBcolor = (dt_Levels.Rows[intCounter].ItemArray[10] + "").Trim();
+					if (strGVWCssClass != "") GV1.CssClass = strGVWCssClass;
+					if (strGVHCssClass != "" && GV1.HeaderRow != null) GV1.HeaderRow.CssClass = strGVHCssClass;
 
-					if (intGVWFcolor != "") GV1.ForeColor = Color.FromName(intGVWFcolor);
-					if (intGVWBcolor != "") GV1.BackColor = Color.FromName(intGVWBcolor);
+					if (strGVWFcolor != "") GV1.ForeColor = Color.FromName(strGVWFcolor);
+					if (strGVWBcolor != "") GV1.BackColor = Color.FromName(strGVWBcolor);
 					if (GV1.Rows.Count > 0)
 					{
-						if (intGVHFcolor != "") GV1.HeaderRow.ForeColor = Color.FromName(intGVHFcolor);
-						if (intGVHBcolor != "") GV1.HeaderRow.BackColor = Color.FromName(intGVHBcolor);
+						if (strGVHFcolor != "") GV1.HeaderRow.ForeColor = Color.FromName(strGVHFcolor);
+						if (strGVHBcolor != "") GV1.HeaderRow.BackColor = Color.FromName(strGVHBcolor);
 					}
 
-					string intPointSize = (dt_Levels.Rows[intCounter].ItemArray[11] + "").Trim();
-					if (intPointSize != "") GV1.Font.Size = FontUnit.Point(int.Parse(intPointSize));
+					string strPointSize = (dt_Levels.Rows[intCounter].ItemArray[11] + "").Trim();
+					if (strPointSize != "") GV1.Font.Size = FontUnit.Point(int.Parse(strPointSize));
 					intMaxRowCount += GV1.Rows.Count;
 
 					T1.Rows[intRow].Cells[0].Controls.Add(GV1);
@@ -197,15 +197,15 @@ namespace treeGridview
 						LH2.Text = "</a>";
 						if (blnExpand) T1.Rows[intRow - 1].Cells[0].Controls.Add(LH2);
 
-						string intCCssClass = (dt_Levels.Rows[intCounter].ItemArray[17] + "").Trim();
-						string intCFcolor = (dt_Levels.Rows[intCounter].ItemArray[18] + "").Trim();
-						string intCBcolor = (dt_Levels.Rows[intCounter].ItemArray[19] + "").Trim();
-						if (intCCssClass != "") T1.Rows[intRow - 1].Cells[0].CssClass = intCCssClass;
-						if (intCFcolor != "") T1.Rows[intRow - 1].Cells[0].ForeColor = Color.FromName(intCFcolor);
-						if (intCBcolor != "") T1.Rows[intRow - 1].Cells[0].BackColor = Color.FromName(intCBcolor);
+						string strCCssClass = (dt_Levels.Rows[intCounter].ItemArray[17] + "").Trim();
+						string strCFcolor = (dt_Levels.Rows[intCounter].ItemArray[18] + "").Trim();
+						string strCBcolor = (dt_Levels.Rows[intCounter].ItemArray[19] + "").Trim();
+						if (strCCssClass != "") T1.Rows[intRow - 1].Cells[0].CssClass = strCCssClass;
+						if (strCFcolor != "") T1.Rows[intRow - 1].Cells[0].ForeColor = Color.FromName(strCFcolor);
+						if (strCBcolor != "") T1.Rows[intRow - 1].Cells[0].BackColor = Color.FromName(strCBcolor);
 
-						string intC_PointSize = (dt_Levels.Rows[intCounter].ItemArray[20] + "").Trim();
-						if (intC_PointSize != "") T1.Rows[intRow - 1].Cells[0].Font.Size = FontUnit.Point(int.Parse(intC_PointSize));
+						string strC_PointSize = (dt_Levels.Rows[intCounter].ItemArray[20] + "").Trim();
+						if (strC_PointSize != "") T1.Rows[intRow - 1].Cells[0].Font.Size = FontUnit.Point(int.Parse(strC_PointSize));
 					}
 
 					intRow += 2;
@@ -255,8 +255,8 @@ namespace treeGridview
 				strVisibility += (intCounter == 0 ? "" : "/") + (blnVisibility == true ? "1" : "0");
 				//パラメータ対応: 
 				//ヘッダテキストをパラメータに使用するかどうか
-				string S_ParamItems = (dt_Fields.Rows[intCounter].ItemArray[3] + "").Trim();
-				S_ParamItems = S_ParamItems == "" ? "" : "'" + S_ParamItems + "'";
+				string strHeaderAlias = (dt_Fields.Rows[intCounter].ItemArray[3] + "").Trim();
+				strHeaderAlias = strHeaderAlias == "" ? "" : "'" + strHeaderAlias + "'";
 				//パラメータ対応: ここまで
 
 				string strWid = "";
@@ -264,8 +264,8 @@ namespace treeGridview
 				if ((dt_Fields.Rows[intCounter].ItemArray[5] + "").Trim() != "") intWid = (int)dt_Fields.Rows[intCounter].ItemArray[5];
 				if (intWid > 0) strWid = intWid + (((dt_Fields.Rows[intCounter].ItemArray[6] + "") == "") ? "px" : dt_Fields.Rows[intCounter].ItemArray[6] + "");
 				strWidth += (intCounter == 0 ? "" : "/") + (strWid == "" ? "" : strWid);
-				string gAlign = (dt_Fields.Rows[intCounter].ItemArray[8] + "").Trim().ToUpper();
-				strAlign += (intCounter == 0 ? "" : "/") + (gAlign == "" ? "" : gAlign.Substring(0, 1));
+				string strFieldAlign = (dt_Fields.Rows[intCounter].ItemArray[8] + "").Trim().ToUpper();
+				strAlign += (intCounter == 0 ? "" : "/") + (strFieldAlign == "" ? "" : strFieldAlign.Substring(0, 1));
 
 				strPopupItems += (intCounter == 0 ? "" : "█") + (dt_Fields.Rows[intCounter].ItemArray[11] + "").Trim();
 
@@ -276,10 +276,10 @@ namespace treeGridview
 				if ((int)dt_Fields.Rows[intCounter].ItemArray[7] == 1)
 				{
 					string strFieldName = (dt_Fields.Rows[intCounter].ItemArray[4] + "");
-					strFin += (intCounter == 0 ? "" : ", ") + strFieldName + " " + S_ParamItems;
-					string intOrder = (dt_Fields.Rows[intCounter].ItemArray[15] + "").Trim();
-					if (intOrder == "") intOrder = "0";
-					int intOrd = int.Parse(intOrder);
+					strFin += (intCounter == 0 ? "" : ", ") + strFieldName + " " + strHeaderAlias;
+					string strOrder = (dt_Fields.Rows[intCounter].ItemArray[15] + "").Trim();
+					if (strOrder == "") strOrder = "0";
+					int intOrd = int.Parse(strOrder);
 					if (intOrd > 0) hashSortSQL.Add(intOrd, strFieldName + " ASC");
 					if (intOrd < 0) hashSortSQL.Add(intOrd * -1, strFieldName + " DESC");
 
@@ -314,17 +314,17 @@ namespace treeGridview
 
 				if ((int)dt_Fields.Rows[intCounter].ItemArray[7] == 2)
 				{
-					strFin += (intCounter == 0 ? "" : ", ") + "N'Btn◄┼' " + (S_ParamItems.Trim() == "" ? "Button" + intBtn.ToString() : S_ParamItems.Trim());
+					strFin += (intCounter == 0 ? "" : ", ") + "N'Btn◄┼' " + (strHeaderAlias.Trim() == "" ? "Button" + intBtn.ToString() : strHeaderAlias.Trim());
 					intBtn++;
 				}
 				if ((int)dt_Fields.Rows[intCounter].ItemArray[7] == 4)
 				{
-					strFin += (intCounter == 0 ? "" : ", ") + "N'HLink◄┼' " + (S_ParamItems.Trim() == "" ? "Hyperlink" + intLink.ToString() : S_ParamItems.Trim());
+					strFin += (intCounter == 0 ? "" : ", ") + "N'HLink◄┼' " + (strHeaderAlias.Trim() == "" ? "Hyperlink" + intLink.ToString() : strHeaderAlias.Trim());
 					intLink++;
 				}
 				if ((int)dt_Fields.Rows[intCounter].ItemArray[7] == 5)
 				{
-					strFin += (intCounter == 0 ? "" : ", ") + "N'IButton◄┼' " + (S_ParamItems.Trim() == "" ? "ImageButton" + intImgBtn.ToString() : S_ParamItems.Trim());
+					strFin += (intCounter == 0 ? "" : ", ") + "N'IButton◄┼' " + (strHeaderAlias.Trim() == "" ? "ImageButton" + intImgBtn.ToString() : strHeaderAlias.Trim());
 					intImgBtn++;
 				}
 			}
@@ -360,12 +360,12 @@ namespace treeGridview
 			GV1.CellSpacing = 0;
 			GV1.ID = "gv_Items_" + (intID).ToString();
 
-			string[] strProperties2 = strProperties.Split('-');
+			string[] strPropertyItems = strProperties.Split('-');
 			string[] strAddressProperty = strAddressProperties.Split('║');
 
-			GV1.VisibleItems = strProperties2[0].Split('/');
-			GV1.WidthItems = strProperties2[1].Split('/');
-			GV1.AlignItems = strProperties2[2].Split('/');
+			GV1.VisibleItems = strPropertyItems[0].Split('/');
+			GV1.WidthItems = strPropertyItems[1].Split('/');
+			GV1.AlignItems = strPropertyItems[2].Split('/');
 			GV1.PopupURL_Items = strAddressProperty[0].Split('█');
 			GV1.ParamItems = strAddressProperty[1].Split('█');
 			GV1.showChild = blnShow;
