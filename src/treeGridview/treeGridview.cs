@@ -224,9 +224,7 @@ namespace treeGridview
 
 			string strQuery = strFieldQuery.Replace("GGG", groupID.ToString()).Replace("III", intID.ToString());
 			DataTable dt_Fields = SQLAccess.getDatatable(strQuery, SQLCon);
-			string strProcQuery = "SELECT '' ' ', " + createQuery(dt_Fields, PrevRow, HeadRow) + " FROM ";
-
-			return strProcQuery;
+			return "SELECT '' ' ', " + createQuery(dt_Fields, PrevRow, HeadRow) + " FROM ";
 		}
 
 
@@ -263,7 +261,7 @@ namespace treeGridview
 				int intWid = 0;
 				if ((dt_Fields.Rows[intCounter].ItemArray[5] + "").Trim() != "") intWid = (int)dt_Fields.Rows[intCounter].ItemArray[5];
 				if (intWid > 0) strWid = intWid + (((dt_Fields.Rows[intCounter].ItemArray[6] + "") == "") ? "px" : dt_Fields.Rows[intCounter].ItemArray[6] + "");
-				strWidth += (intCounter == 0 ? "" : "/") + (strWid == "" ? "" : strWid);
+				strWidth += (intCounter == 0 ? "" : "/") + strWid;
 				string strFieldAlign = (dt_Fields.Rows[intCounter].ItemArray[8] + "").Trim().ToUpper();
 				strAlign += (intCounter == 0 ? "" : "/") + (strFieldAlign == "" ? "" : strFieldAlign.Substring(0, 1));
 
@@ -358,7 +356,7 @@ namespace treeGridview
 			GridViewEx GV1 = new GridViewEx();
 			GV1.CellPadding = 0;
 			GV1.CellSpacing = 0;
-			GV1.ID = "gv_Items_" + (intID).ToString();
+			GV1.ID = "gv_Items_" + intID.ToString();
 
 			string[] strPropertyItems = strProperties.Split('-');
 			string[] strAddressProperty = strAddressProperties.Split('║');
